@@ -1,0 +1,271 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.Win32;
+using Microsoft.Win32.TaskScheduler;
+using dradeTra.Core.OpenVPN;
+using dradeTra.Core.OpenVPN.Setup;
+using dradeTra.Core.PipeService;
+using dradeTra.Core.WireGuard;
+using dradeTra.SharedKernel;
+using dradeTra.SharedKernel.Dto;
+
+namespace dradeTra.Core.dordaVel.Core
+{
+    internal sealed class dordaVelHost : IAsyncService, IDisposable
+    {
+        public const string AppName = "dradeTra";
+
+        private readonly RpcServer _rpc;
+        private readonly OpenVpnTunnel _openVpn = new OpenVpnTunnel();
+        private readonly WireGuardTunnel _wireGuard = new WireGuardTunnel();
+        private int _disposed;
+
+        public dordaVelHost()
+        {
+            _rpc = new RpcServer("dradeTraPipe");
+            RegisterHandlers();
+            WireTunnelEvents();
+        }
+
+        public Task StartAsync()
+        {
+            try
+            {
+                File.AppendAllText(@"C:\Windows\Temp\dradetra_service_boot.log",
+                    $"[{DateTime.Now:O}] StartAsync called, pid={Process.GetCurrentProcess().Id}\n");
+            }
+            catch { }
+
+            try
+            {
+                _rpc.Start();
+                File.AppendAllText(@"C:\Windows\Temp\dradetra_service_boot.log",
+                    $"[{DateTime.Now:O}] _rpc.Start() returned\n");
+            }
+            catch (Exception ex)
+            {
+                File.AppendAllText(@"C:\Windows\Temp\dradetra_service_boot.log",
+                    $"[{DateTime.Now:O}] _rpc.Start() THREW: {ex}\n");
+            }
+
+            return Task.CompletedTask;
+        }
+
+        public Task StopAsync()
+        {
+            try { _openVpn.DisconnectAsync().GetAwaiter().GetResult(); } catch { }
+            try { _wireGuard.DisconnectAsync().GetAwaiter().GetResult(); } catch { }
+            _rpc.Dispose();
+            return Task.CompletedTask;
+        }
+
+        private void RegisterHandlers()
+        {
+            _rpc.Register("app.ping", (req, ct) =>
+                Task.FromResult(PipeMessage.Success(req.Id, new BoolPayload { Value = true })));
+
+            _rpc.Register("app.startup.is_registered", (req, ct) =>
+            {
+                using (var key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run"))
+                {
+                    bool exists = key?.GetValue(AppName) != null;
+                    return Task.FromResult(PipeMessage.Success(req.Id, new BoolPayload { Value = exists }));
+                }
+            });
+
+            _rpc.Register("app.startup.add", (req, ct) =>
+            {
+                var payload = req.GetPayload<StartupAddPayload>();
+                AddToStartup(payload?.ExecutablePath);
+                return Task.FromResult(PipeMessage.Success(req.Id));
+            });
+
+            _rpc.Register("app.startup.remove", (req, ct) =>
+            {
+                RemoveFromStartup();
+                return Task.FromResult(PipeMessage.Success(req.Id));
+            });
+
+            _rpc.Register("app.killswitch.set", (req, ct) =>
+            {
+                var payload = req.GetPayload<KillSwitchPayload>();
+                if (payload != null && payload.Enabled)
+                    FirewallManager.Block_Inbound_Outbound();
+                else
+                    FirewallManager.Allow_Inbound_Outbound();
+                return Task.FromResult(PipeMessage.Success(req.Id));
+            });
+
+            _rpc.Register("app.tap.ensure", (req, ct) =>
+            {
+                var payload = req.GetPayload<TapEnsurePayload>();
+                string tapName = AppName;
+                bool exists;
+                if (TapDeviceApp.GetIfExistTap(tapName))
+                {
+                    exists = true;
+                }
+                else
+                {
+                    TapDeviceApp.CreateTap(payload?.TapCtlPath, tapName);
+                    exists = TapDeviceApp.GetIfExistTap(tapName);
+                }
+                return Task.FromResult(PipeMessage.Success(req.Id, new TapEnsureResult { Exists = exists }));
+            });
+
+            _rpc.Register("openvpn.configure", (req, ct) =>
+            {
+                var payload = req.GetPayload<OpenVpnConfigurePayload>();
+                _openVpn.Configure(payload.OpenVpnPath, payload.OvpnPath, payload.Username, payload.Password,
+                                   payload.MaxRetries, payload.EnableSmartCard);
+                return Task.FromResult(PipeMessage.Success(req.Id));
+            });
+
+            _rpc.Register("openvpn.connect", async (req, ct) =>
+            {
+                FirewallManager.Allow_Inbound_Outbound();
+                await _openVpn.ConnectAsync(ct).ConfigureAwait(false);
+                return PipeMessage.Success(req.Id);
+            });
+
+            _rpc.Register("openvpn.disconnect", async (req, ct) =>
+            {
+                await _openVpn.DisconnectAsync(ct).ConfigureAwait(false);
+                return PipeMessage.Success(req.Id);
+            });
+
+            _rpc.Register("openvpn.reconnect", async (req, ct) =>
+            {
+                FirewallManager.Allow_Inbound_Outbound();
+                await _openVpn.ReconnectAsync(ct).ConfigureAwait(false);
+                return PipeMessage.Success(req.Id);
+            });
+
+            _rpc.Register("openvpn.state", (req, ct) =>
+                Task.FromResult(PipeMessage.Success(req.Id, new StatePayload { State = _openVpn.State })));
+
+            _rpc.Register("openvpn.clear_fault", (req, ct) =>
+            {
+                _openVpn.ClearFault();
+                return Task.FromResult(PipeMessage.Success(req.Id));
+            });
+
+            _rpc.Register("openvpn.write_ovpn", (req, ct) =>
+            {
+                var payload = req.GetPayload<OpenVpnWriteOvpnPayload>();
+                File.WriteAllText(payload.Path, payload.Contents ?? string.Empty);
+                return Task.FromResult(PipeMessage.Success(req.Id));
+            });
+
+            _rpc.Register("wireguard.configure", (req, ct) =>
+            {
+                var payload = req.GetPayload<WireGuardConfigurePayload>();
+                _wireGuard.Configure(payload.Configuration, payload.MaxRetries);
+                return Task.FromResult(PipeMessage.Success(req.Id));
+            });
+
+            _rpc.Register("wireguard.connect", async (req, ct) =>
+            {
+                FirewallManager.Allow_Inbound_Outbound();
+                await _wireGuard.ConnectAsync(ct).ConfigureAwait(false);
+                return PipeMessage.Success(req.Id);
+            });
+
+            _rpc.Register("wireguard.disconnect", async (req, ct) =>
+            {
+                await _wireGuard.DisconnectAsync(ct).ConfigureAwait(false);
+                return PipeMessage.Success(req.Id);
+            });
+
+            _rpc.Register("wireguard.reconnect", async (req, ct) =>
+            {
+                FirewallManager.Allow_Inbound_Outbound();
+                await _wireGuard.ReconnectAsync(ct).ConfigureAwait(false);
+                return PipeMessage.Success(req.Id);
+            });
+
+            _rpc.Register("wireguard.state", (req, ct) =>
+                Task.FromResult(PipeMessage.Success(req.Id, new StatePayload { State = _wireGuard.State })));
+
+            _rpc.Register("wireguard.clear_fault", (req, ct) =>
+            {
+                _wireGuard.ClearFault();
+                return Task.FromResult(PipeMessage.Success(req.Id));
+            });
+        }
+
+        private void WireTunnelEvents()
+        {
+            HookEvents(_openVpn);
+            HookEvents(_wireGuard);
+        }
+
+        private void HookEvents(VpnTunnelBase tunnel)
+        {
+            tunnel.Connecting += a => Push("vpn.connecting", a);
+            tunnel.Connected += a => Push("vpn.connected", a);
+            tunnel.Reconnecting += a => Push("vpn.reconnecting", a);
+            tunnel.Disconnected += a => Push("vpn.disconnected", a);
+            tunnel.EndOfRetries += a => Push("vpn.end_of_retries", a);
+            tunnel.Faulted += a => Push("vpn.faulted", a);
+            tunnel.Notice += a => Push("vpn.notice", a);
+        }
+
+        private void Push(string method, VpnTunnelEventArgs a)
+        {
+            _rpc.PushEventAsync(method, new VpnEventPayload
+            {
+                State = a.State,
+                PublicIp = a.PublicIp,
+                Protocol = a.Protocol.ToString(),
+                RetryAttempt = a.RetryAttempt,
+                MaxRetries = a.MaxRetries,
+                Note = a.Note
+            });
+        }
+
+        private static void AddToStartup(string executablePath)
+        {
+            if (string.IsNullOrEmpty(executablePath))
+                return;
+            try
+            {
+                using (var rk = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true))
+                    rk?.SetValue(AppName, "\"" + executablePath + "\"");
+
+                using (var ts = new TaskService())
+                using (var td = ts.NewTask())
+                {
+                    td.Principal.RunLevel = TaskRunLevel.Highest;
+                    td.Triggers.AddNew(TaskTriggerType.Logon);
+                    td.Actions.Add(new ExecAction(executablePath, null, null));
+                    ts.RootFolder.RegisterTaskDefinition(AppName, td);
+                }
+            }
+            catch { }
+        }
+
+        private static void RemoveFromStartup()
+        {
+            try
+            {
+                using (var ts = new TaskService())
+                    ts.RootFolder.DeleteTask(AppName, false);
+                using (var rk = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true))
+                    rk?.DeleteValue(AppName, false);
+            }
+            catch { }
+        }
+
+        public void Dispose()
+        {
+            if (Interlocked.Exchange(ref _disposed, 1) != 0) return;
+            try { _openVpn.Dispose(); } catch { }
+            try { _wireGuard.Dispose(); } catch { }
+            try { _rpc.Dispose(); } catch { }
+        }
+    }
+}
