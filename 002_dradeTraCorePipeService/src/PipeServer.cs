@@ -157,7 +157,7 @@ namespace dradeTra.Core.PipeService
                 PipeOptions.Asynchronous,
                 inBufferSize: 65536,
                 outBufferSize: 65536,
-                pipeSecurity: security);
+                pipeSecurity: Environment.OSVersion.Platform == PlatformID.Win32NT ? security : null);
         }
 
         public void Dispose()
