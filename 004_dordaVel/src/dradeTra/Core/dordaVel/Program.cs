@@ -35,7 +35,8 @@ namespace dradeTra.Core.dordaVel
                 if (parentProcess.MainModule.FileName != currentProcess.MainModule.FileName)
                     return;
 
-                parentProcess.WaitForExit();
+                // Polled: Mono's WaitForExit returns at once for a process that is not its child.
+                while (!parentProcess.HasExited) Thread.Sleep(500);
                 Tunnel.Service.Remove(args[1], false);
             }
             catch { }

@@ -1,6 +1,5 @@
 using System;
 using Topshelf;
-using Topshelf.Runtime;
 
 namespace dradetra.Core.dordaVel.Configuration
 {
@@ -20,9 +19,9 @@ namespace dradetra.Core.dordaVel.Configuration
                 HostFactory.Run(
             x => {
 
-                x.Service<Core.dordaVel >(s =>
+                x.Service<dradeTra.Core.dordaVel.Core.dordaVelHost>(s =>
                     {
-                        s.ConstructUsing(name => new Core.dordaVel());
+                        s.ConstructUsing(name => new dradeTra.Core.dordaVel.Core.dordaVelHost());
                         s.WhenStarted(async tc => await tc.StartAsync());
                         s.WhenStopped(async tc => await tc.StopAsync());
                         x.OnException((e) => { });

@@ -5,6 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Win32;
 using Microsoft.Win32.TaskScheduler;
+using Task = System.Threading.Tasks.Task;
 using dradeTra.Core.OpenVPN;
 using dradeTra.Core.OpenVPN.Setup;
 using dradeTra.Core.PipeService;

@@ -1,0 +1,111 @@
+// Stand-in for the Topshelf service host (not served here). It runs the configured service in the
+// console until Ctrl+C or SIGTERM, then stops it. Installing or uninstalling needs Windows' service
+// manager, which this stand-in does not have. Only the members that WindowsServiceConfig calls exist.
+using System;
+using System.Linq;
+using System.Threading;
+using Mono.Unix;
+using Mono.Unix.Native;
+
+namespace Topshelf
+{
+    public enum TopshelfExitCode
+    {
+        Ok = 0,
+        AbnormalExit = 1,
+        ServiceControlRequestFailed = 10,
+        NotRunningOnWindows = 11,
+    }
+
+    public static class HostFactory
+    {
+        public static TopshelfExitCode Run(Action<HostConfigurator> configure)
+        {
+            var host = new HostConfigurator();
+            configure(host);
+            var verb = Environment.GetCommandLineArgs().Skip(1).FirstOrDefault()?.ToLowerInvariant();
+            if (verb == "install" || verb == "uninstall" || verb == "start" || verb == "stop")
+            {
+                Console.Error.WriteLine($"'{verb}' of service {host.ServiceName} needs Windows' service manager; run without arguments to host it in the console.");
+                return TopshelfExitCode.NotRunningOnWindows;
+            }
+            return host.RunInConsole();
+        }
+    }
+
+    public sealed class HostConfigurator
+    {
+        private Action<Exception> _onException = e => Console.Error.WriteLine(e);
+        private Func<Action<Exception>, bool> _start, _stop;
+        internal string ServiceName { get; private set; }
+
+        public void Service<T>(Action<ServiceConfigurator<T>> configure) where T : class
+        {
+            var service = new ServiceConfigurator<T>();
+            configure(service);
+            T instance = null;
+            _start = report => Guard(report, () => service.Started(instance = service.Construct(ServiceName)));
+            _stop = report => Guard(report, () => service.Stopped(instance));
+        }
+
+        public void OnException(Action<Exception> handler) => _onException = handler;
+        public void EnableServiceRecovery(Action<ServiceRecoveryConfigurator> configure) => configure(new ServiceRecoveryConfigurator());
+        public void RunAsLocalSystem() { }
+        public void StartAutomatically() { }
+        public void SetDescription(string description) { }
+        public void SetDisplayName(string name) { }
+        public void SetServiceName(string name) => ServiceName = name;
+
+        internal TopshelfExitCode RunInConsole()
+        {
+            Console.WriteLine($"{ServiceName} running in the console; Ctrl+C or SIGTERM stops it.");
+            if (!_start(_onException)) return TopshelfExitCode.AbnormalExit;
+            using (var stop = new UnixSignal(Signum.SIGTERM))
+            using (var interrupt = new UnixSignal(Signum.SIGINT))
+                UnixSignal.WaitAny(new[] { stop, interrupt });
+            return _stop(_onException) ? TopshelfExitCode.Ok : TopshelfExitCode.AbnormalExit;
+        }
+
+        // The callbacks may be async lambdas: their exceptions are posted to this context and so
+        // reach the OnException handler too.
+        private static bool Guard(Action<Exception> report, Action callback)
+        {
+            var failed = false;
+            var previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(new ReportingContext(e => { failed = true; report(e); }));
+            try { callback(); }
+            catch (Exception e) { failed = true; report(e); }
+            finally { SynchronizationContext.SetSynchronizationContext(previous); }
+            return !failed;
+        }
+
+        private sealed class ReportingContext : SynchronizationContext
+        {
+            private readonly Action<Exception> _report;
+            public ReportingContext(Action<Exception> report) { _report = report; }
+            public override void Post(SendOrPostCallback d, object state) => Send(d, state);
+            public override void Send(SendOrPostCallback d, object state)
+            {
+                try { d(state); } catch (Exception e) { _report(e); }
+            }
+        }
+    }
+
+    public sealed class ServiceConfigurator<T> where T : class
+    {
+        internal Func<string, T> Construct { get; private set; }
+        internal Action<T> Started { get; private set; } = _ => { };
+        internal Action<T> Stopped { get; private set; } = _ => { };
+
+        public void ConstructUsing(Func<string, T> factory) => Construct = factory;
+        public void WhenStarted(Action<T> start) => Started = start;
+        public void WhenStopped(Action<T> stop) => Stopped = stop;
+    }
+
+    public sealed class ServiceRecoveryConfigurator
+    {
+        public void OnCrashOnly() { }
+        public void RestartService(int delayInMinutes) { }
+        public void SetResetPeriod(int days) { }
+    }
+}
