@@ -1,5 +1,4 @@
 using dradetra.Common;
-using dradetra.DTOs.Create;
 using dradetra.Services;
 using dradetra.ViewModels.Base;
 using dradetra.Views;

@@ -1,0 +1,14 @@
+using dradetra.ViewModels;
+using System.Windows;
+
+namespace dradetra.Views
+{
+    public partial class MainWindow : Window
+    {
+        public MainWindow()
+        {
+            InitializeComponent();
+            DataContext = new MainAppViewModel();
+        }
+    }
+}
