@@ -15,7 +15,7 @@ namespace dradeTra.Core.PipeService
     //   Start() spawns the accept loop. Dispose() cancels it and waits briefly
     //   for it to finish.
     //
-    // Security:
+    // Security (Windows only; elsewhere the stream is made without an access rule):
     //   The pipe DACL grants Everyone read/write data, attribute and extended
     //   attribute access, CreateNewInstance and ReadPermissions, so a client
     //   running under a different account than the server can connect.
