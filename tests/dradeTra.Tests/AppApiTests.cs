@@ -19,10 +19,7 @@ namespace dradeTra.Tests
 
         public BackendProcess()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            var port = FreePort();
             Url = $"http://127.0.0.1:{port}/";
             _process = Process.Start(new ProcessStartInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Backend.exe"), $"--port {port}") { UseShellExecute = false });
             for (int i = 0; ; i++)
@@ -31,6 +28,15 @@ namespace dradeTra.Tests
                 catch (SocketException) when (i < 50) { Thread.Sleep(100); }
             }
             dradetra.Properties.Settings.Default.api_url = Url + "api/";
+        }
+
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
         }
 
         public void Dispose()
@@ -44,13 +50,14 @@ namespace dradeTra.Tests
     public class AppApiTests : IClassFixture<BackendProcess>
     {
         private readonly BackendProcess _backend;
-        private readonly dradetraAPI _api = new dradetraAPI();
+        private readonly dradetraAPI _api;
 
         public AppApiTests(BackendProcess backend)
         {
             _backend = backend;
             dradetra.Properties.Settings.Default.api_url = backend.Url + "api/";
             SecureSettingApp.SaveToken(null);
+            _api = new dradetraAPI();
         }
 
         private async Task<(string email, string password)> LoggedInGuest()
@@ -136,9 +143,10 @@ namespace dradeTra.Tests
         }
 
         [Fact]
-        public async Task Nothing_listening_is_the_no_network_result()
+        public async Task Nothing_listening_is_no_network_and_a_server_error_keeps_the_network()
         {
-            dradetra.Properties.Settings.Default.api_url = "http://127.0.0.1:9/api/";
+            var port = BackendProcess.FreePort();
+            dradetra.Properties.Settings.Default.api_url = $"http://127.0.0.1:{port}/api/";
             using (var api = new dradetraAPI())
             {
                 var result = await api.ApplicationDataAsync();
@@ -147,6 +155,26 @@ namespace dradeTra.Tests
                 Assert.False(result.IsNetworkAvailable);
                 Assert.False(result.IsFine);
             }
+
+            var listener = new HttpListener();
+            listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+            listener.Start();
+            var serve = Task.Run(() =>
+            {
+                var context = listener.GetContext();
+                context.Response.StatusCode = 500;
+                context.Response.Close();
+            });
+            using (var api = new dradetraAPI())
+            {
+                var result = await api.ApplicationDataAsync();
+                Assert.True(result.HasException);
+                Assert.True(result.IsHttpException);
+                Assert.True(result.IsNetworkAvailable);
+                Assert.True(result.IsAuth);
+            }
+            await serve;
+            listener.Stop();
         }
     }
 }

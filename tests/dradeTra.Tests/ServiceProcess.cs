@@ -66,7 +66,9 @@ namespace dradeTra.Tests
             if (!Process.HasExited)
             {
                 Signal("TERM");
-                Process.WaitForExit(10000);
+                if (!Process.WaitForExit(10000))
+                    Signal("KILL");
+                Process.WaitForExit(5000);
             }
             Process.Dispose();
             _probe.Dispose();
