@@ -13,7 +13,6 @@ namespace Topshelf
     {
         Ok = 0,
         AbnormalExit = 1,
-        ServiceControlRequestFailed = 10,
         NotRunningOnWindows = 11,
     }
 

@@ -94,8 +94,6 @@ namespace dradeTra.Tests
             client.OnEvent += (method, msg) => { lock (_events) { _events.Add(msg); Monitor.PulseAll(_events); } };
         }
 
-        public List<string> Seen { get { lock (_events) return _events.Select(e => e.Method).ToList(); } }
-
         public T WaitFor<T>(string method, int ms = 15000)
         {
             var until = DateTime.UtcNow.AddMilliseconds(ms);
