@@ -17,7 +17,7 @@ namespace Tunnel
         private static string StopFile(string configFile) => configFile + ".stop";
 
         /// <summary>Starts the tunnel child and returns it once the tunnel is up.</summary>
-        public static Process Add(string configFile, bool ephemeral)
+        public static Process Add(string configFile)
         {
             File.Delete(UpFile(configFile));
             File.Delete(StopFile(configFile));

@@ -94,6 +94,8 @@ namespace dradeTra.Tests
             client.OnEvent += (method, msg) => { lock (_events) { _events.Add(msg); Monitor.PulseAll(_events); } };
         }
 
+        public List<string> Methods { get { lock (_events) return _events.Select(e => e.Method).ToList(); } }
+
         public T WaitFor<T>(string method, int ms = 15000)
         {
             var until = DateTime.UtcNow.AddMilliseconds(ms);
@@ -106,7 +108,7 @@ namespace dradeTra.Tests
                             return _events[_read++].GetPayload<T>();
                     var left = until - DateTime.UtcNow;
                     if (left <= TimeSpan.Zero || !Monitor.Wait(_events, left))
-                        throw new TimeoutException($"no {method}; seen: {string.Join(", ", _events.Select(e => e.Method))}");
+                        throw new TimeoutException($"no {method}; seen: {string.Join(", ", Methods)}");
                 }
             }
         }

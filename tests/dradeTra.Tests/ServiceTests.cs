@@ -116,17 +116,25 @@ namespace dradeTra.Tests
         }
 
         [Fact]
-        public async Task OpenVpn_auth_failure_faults_until_cleared()
+        public async Task OpenVpn_auth_failure_disconnects_and_faults_until_cleared_every_time()
         {
-            await Configure(Ovpn("client\nremote 127.0.0.7 1194\n"), password: "");
-            await _client.CallAsync(PipeMethods.OpenVpnConnect);
+            var ovpn = Ovpn("client\nremote 127.0.0.7 1194\n");
+            for (int round = 0; round < 20; round++)
+            {
+                await Configure(ovpn, password: "");
+                await _client.CallAsync(PipeMethods.OpenVpnConnect);
 
-            Assert.Contains("AUTH_FAILED", _events.WaitFor<VpnEventPayload>(PipeMethods.Events.Faulted).Note);
-            Assert.Equal(VpnState.Faulted, await State());
-            await Assert.ThrowsAsync<InvalidOperationException>(() => _client.CallAsync(PipeMethods.OpenVpnConnect));
+                _events.WaitFor<VpnEventPayload>(PipeMethods.Events.Connecting);
+                _events.WaitFor<VpnEventPayload>(PipeMethods.Events.Disconnected);
+                Assert.Contains("AUTH_FAILED", _events.WaitFor<VpnEventPayload>(PipeMethods.Events.Faulted).Note);
+                Assert.Equal(VpnState.Faulted, await State());
+                await Assert.ThrowsAsync<InvalidOperationException>(() => _client.CallAsync(PipeMethods.OpenVpnConnect));
 
-            await _client.CallAsync(PipeMethods.OpenVpnClearFault);
-            Assert.Equal(VpnState.Idle, await State());
+                await _client.CallAsync(PipeMethods.OpenVpnClearFault);
+                Assert.Equal(VpnState.Idle, await State());
+            }
+            Assert.DoesNotContain(PipeMethods.Events.Reconnecting, _events.Methods);
+            Assert.True((await _client.CallAsync<BoolPayload>(PipeMethods.Ping)).Value);
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -47,7 +48,7 @@ namespace dradeTra.Core.OpenVPN
             ResetRetryCounter();
             RaiseConnecting();
             try { StartProgram(); }
-            catch (Exception ex) { RaiseFaulted(ex.Message); throw; }
+            catch (Exception ex) { RaiseDisconnected(); RaiseFaulted(ex.Message); throw; }
             return Task.CompletedTask;
         }
 
@@ -76,11 +77,10 @@ namespace dradeTra.Core.OpenVPN
                     UseShellExecute = false,
                     CreateNoWindow = true,
                     RedirectStandardOutput = true
-                },
-                EnableRaisingEvents = true
+                }
             };
-            process.OutputDataReceived += (s, e) => OnOutput(process, e.Data);
-            process.Exited += (s, e) => OnExited(process);
+            // The end of its log is its exit, read after its last line, so an AUTH_FAILED line is never missed.
+            process.OutputDataReceived += (s, e) => { if (e.Data == null) OnExited(process); else OnOutput(process, e.Data); };
             lock (_gate) _process = process;
             process.Start();
             process.BeginOutputReadLine();
@@ -88,7 +88,7 @@ namespace dradeTra.Core.OpenVPN
 
         private void OnOutput(Process process, string line)
         {
-            if (line == null || !ReferenceEquals(process, _process))
+            if (!ReferenceEquals(process, _process))
                 return;
             var peer = PeerLine.Match(line);
             if (peer.Success)
@@ -98,6 +98,7 @@ namespace dradeTra.Core.OpenVPN
             else if (line.Contains("AUTH_FAILED"))
             {
                 StopProgram();
+                RaiseDisconnected();
                 RaiseFaulted(line);
             }
         }
@@ -131,7 +132,7 @@ namespace dradeTra.Core.OpenVPN
                 process = _process;
                 _process = null;
             }
-            try { if (process != null && !process.HasExited) process.Kill(); } catch (InvalidOperationException) { }
+            try { if (process != null && !process.HasExited) process.Kill(); } catch (InvalidOperationException) { } catch (Win32Exception) { }
             DeleteCredentials();
         }
 

@@ -54,7 +54,7 @@ namespace dradeTra.Core.WireGuard
         private void StartService()
         {
             Process service;
-            try { service = Tunnel.Service.Add(_confPath, true); }
+            try { service = Tunnel.Service.Add(_confPath); }
             catch (Exception)
             {
                 Dropped();
