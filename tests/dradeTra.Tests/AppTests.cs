@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using dradetra.Core.OpenVPN;
 using dradetra.Core.OpenVPN.Enums;
+using dradetra.Core.PipeService;
 using dradetra.Services.DTOs.Shared;
 using dradetra.Util;
 using dradetra.Util.ExtensionMethods.Mapper;
@@ -35,11 +36,37 @@ namespace dradeTra.Tests
         public async Task Connect_sequence_of_the_main_view_model_reaches_the_server()
         {
             var pipe = SingletonApp.dradetraPipe;
-            var connected = new TaskCompletionSource<string>();
             var disconnected = new TaskCompletionSource<bool>();
-            pipe.OnConnected += ip => connected.TrySetResult(ip);
             pipe.OnDisconnected += info => disconnected.TrySetResult(true);
 
+            Assert.Equal("127.0.0.11", await Connect(pipe));
+            Assert.Equal(ConnectionStates.Connected, pipe.OpenVpn_GetConnectionState(out bool isError));
+
+            Assert.True(await pipe.OpenVpn_Disconnect());
+            Assert.True(await PipeServiceTests.WithTimeout(disconnected.Task));
+            Assert.Equal(ConnectionStates.Disconnected, pipe.OpenVpn_GetConnectionState(out isError));
+            Assert.False(isError);
+        }
+
+        [Fact]
+        public async Task After_OpenVpn_Dispose_no_handler_runs_for_the_disconnect_it_causes()
+        {
+            var pipe = SingletonApp.dradetraPipe;
+            int disconnects = 0;
+            pipe.OnDisconnected += info => disconnects++;
+            await Connect(pipe);
+
+            pipe.OpenVpn_Dispose(out bool isError);
+            Assert.False(isError);
+            await Task.Delay(1000);
+            Assert.Equal(0, disconnects);
+        }
+
+        /// <summary>The main view model's connect sequence; returns the server that the service reports.</summary>
+        private static async Task<string> Connect(dradetraPipeClient pipe)
+        {
+            var connected = new TaskCompletionSource<string>();
+            pipe.OnConnected += ip => connected.TrySetResult(ip);
             var settings = new SettingsDto { openvpn_port = 443 };
             settings._SetProtocol("OpenVPN_TCP");
             dradetraOpenVPN.Write_ovpn(settings, new[] { "127.0.0.11", "127.0.0.12" });
@@ -53,13 +80,7 @@ namespace dradeTra.Tests
             Assert.False(isError);
             Assert.True(await pipe.OpenVpn_Start());
             Assert.True(await pipe.OpenVpn_Connect());
-            Assert.Equal("127.0.0.11", await PipeServiceTests.WithTimeout(connected.Task));
-            Assert.Equal(ConnectionStates.Connected, pipe.OpenVpn_GetConnectionState(out isError));
-
-            Assert.True(await pipe.OpenVpn_Disconnect());
-            Assert.True(await PipeServiceTests.WithTimeout(disconnected.Task));
-            Assert.Equal(ConnectionStates.Disconnected, pipe.OpenVpn_GetConnectionState(out isError));
-            Assert.False(isError);
+            return await PipeServiceTests.WithTimeout(connected.Task);
         }
 
         [Fact]
@@ -112,8 +133,9 @@ namespace dradeTra.Tests
             {
                 new CountryDto { name = "Germany", ips = new[] { "127.0.0.11" }, connection_level = 1, group = "Europe" },
                 new CountryDto { name = "Netherlands", ips = new[] { "127.0.0.13" }, connection_level = 2, group = "Europe" },
-                new CountryDto { name = "Japan", ips = new[] { "127.0.0.31" }, connection_level = -1 },
+                new CountryDto { name = "Japan", ips = new[] { "127.0.0.31" }, connection_level = -1, group = "Europe" },
                 new CountryDto { name = "Canada", ips = null, connection_level = 5 },
+                new CountryDto { name = "France", ips = new[] { "127.0.0.15" }, connection_level = -10, group = "Europe" },
             }.ToList()
         };
 
@@ -121,7 +143,8 @@ namespace dradeTra.Tests
         public void Server_list_has_groups_first_and_the_best_usable_server()
         {
             var items = Data().ToCountryServerItems().ToList();
-            Assert.Equal(new[] { "Europe Servers", "Germany", "Netherlands", "Japan", "Canada" }, items.Select(i => i.Name));
+            Assert.Equal(new[] { "Europe Servers", "Germany", "Netherlands", "Japan", "Canada", "France" }, items.Select(i => i.Name));
+            // Japan (premium-only) and France (unavailable) cannot be chosen, so the group leaves them out.
             Assert.Equal(new[] { "127.0.0.11", "127.0.0.13" }, items[0].IPs);
             Assert.Empty(items[4].IPs);
             // Canada has no IPs, Japan is premium-only: the best is the first of level 2.

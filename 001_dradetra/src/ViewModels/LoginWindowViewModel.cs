@@ -19,6 +19,21 @@ namespace dradetra.ViewModels
         public string Email { get; set; } = SecureSettingApp.GetEmail();
         public string Message { get => _Message; set { _Message = value; OnPropertyChanged(nameof(Message)); } }
 
+        /// <summary>
+        /// Every way back to this window (logout, delete account, a refused account) ends the saved
+        /// account, so the next start opens this window, and ends its backend token.
+        /// </summary>
+        public LoginWindowViewModel() => Logout();
+
+        private static async void Logout()
+        {
+            SecureSettingApp.SavePassword(null);
+            if (string.IsNullOrEmpty(SecureSettingApp.GetToken()))
+                return;
+            using (Ii2vpnAPI api = new dradetraAPI())
+                await api.LogoutAsync();
+        }
+
         public ICommand LoginCommand => new Command<LoginWindow>(async window =>
         {
             var password = window.Password.Password;

@@ -8,7 +8,10 @@ namespace dradetra.Views
         public MainWindow()
         {
             InitializeComponent();
-            DataContext = new MainAppViewModel();
+            var viewModel = new MainAppViewModel();
+            DataContext = viewModel;
+            // However the window closes (logout, quit, its own close, a 401, delete account), its view model goes with it.
+            Closed += (s, e) => viewModel.Dispose();
         }
     }
 }

@@ -26,11 +26,7 @@ namespace dradetra.Core.PipeService
         public dradetraPipeClient()
         {
             _rpc.OnEvent += RaiseEvent;
-            _rpc.OnConnectionLost += () =>
-            {
-                if (!_disposed)
-                    Raise(OnServiceClosed, string.Empty);
-            };
+            _rpc.OnConnectionLost += () => Raise(OnServiceClosed, string.Empty);
         }
 
         /// <summary>
@@ -91,7 +87,14 @@ namespace dradetra.Core.PipeService
         public void OpenVpn_Write_ovpn(string path, string contents, out bool isError) =>
             Call<object>(PipeMethods.OpenVpnWriteOvpn, new OpenVpnWriteOvpnPayload { Path = path, Contents = contents }, out isError);
 
-        public void OpenVpn_Dispose(out bool isError) => Call<object>(PipeMethods.OpenVpnDisconnect, null, out isError);
+        /// <summary>
+        /// Ends the tunnel for a leaving view model: from here on no event reaches a handler.
+        /// </summary>
+        public void OpenVpn_Dispose(out bool isError)
+        {
+            _disposed = true;
+            Call<object>(PipeMethods.OpenVpnDisconnect, null, out isError);
+        }
 
         /// <summary>
         /// Connects the pipe again; true when the service is reached.
@@ -149,7 +152,7 @@ namespace dradetra.Core.PipeService
             if (handler == null)
                 return;
             lock (_rpc)
-                _raised = _raised.ContinueWith(t => handler(info), TaskScheduler.Default);
+                _raised = _raised.ContinueWith(t => { if (!_disposed) handler(info); }, TaskScheduler.Default);
         }
 
         public void Dispose()

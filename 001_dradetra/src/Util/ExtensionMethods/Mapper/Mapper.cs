@@ -20,7 +20,8 @@ namespace dradetra.Util.ExtensionMethods.Mapper
                 .Select(g => new CountryServerItem
                 {
                     Name = g.Key + " Servers",
-                    IPs = g.SelectMany(c => c.ips ?? new string[0]).ToArray(),
+                    // Only the countries that CountrySelected takes on their own (not level -1 or -10).
+                    IPs = g.Where(c => c.connection_level != -1 && c.connection_level != -10).SelectMany(c => c.ips ?? new string[0]).ToArray(),
                     ConnectionLevel = g.Max(c => c.connection_level)
                 });
             return groups.Concat(countries.Select(c => new CountryServerItem
