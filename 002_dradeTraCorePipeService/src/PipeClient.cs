@@ -34,7 +34,7 @@ namespace dradeTra.Core.PipeService
 
             try
             {
-                await Task.Run(() => stream.Connect(connectTimeoutMs), ct).ConfigureAwait(false);
+                await stream.ConnectAsync(connectTimeoutMs, ct).ConfigureAwait(false);
             }
             catch
             {

@@ -16,9 +16,10 @@ namespace dradeTra.Core.PipeService
     //   for it to finish.
     //
     // Security (Windows only; elsewhere the stream is made without an access rule):
-    //   The pipe DACL grants Everyone read/write data, attribute and extended
-    //   attribute access, CreateNewInstance and ReadPermissions, so a client
-    //   running under a different account than the server can connect.
+    //   The pipe DACL grants authenticated users read/write data, attribute and
+    //   extended attribute access and ReadPermissions, so a client running under
+    //   a different account than the server can connect. Only LocalSystem, the
+    //   service's account, may create further instances of the pipe.
     public sealed class PipeServer : IDisposable
     {
         private readonly string _pipeName;
@@ -141,12 +142,14 @@ namespace dradeTra.Core.PipeService
         {
             // PipeOptions.Asynchronous is needed for BeginWaitForConnection and
             // the async reads/writes done by PipeTransport.
-            var everyoneSid = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
+            var authenticatedUsersSid = new SecurityIdentifier(WellKnownSidType.AuthenticatedUserSid, null);
             var security = new PipeSecurity();
             security.SetAccessRule(new PipeAccessRule(
-                everyoneSid,
-                PipeAccessRights.ReadWrite | PipeAccessRights.ReadAttributes | PipeAccessRights.WriteAttributes | PipeAccessRights.ReadExtendedAttributes | PipeAccessRights.WriteExtendedAttributes | PipeAccessRights.CreateNewInstance | PipeAccessRights.ReadPermissions,
+                authenticatedUsersSid,
+                PipeAccessRights.ReadWrite | PipeAccessRights.ReadAttributes | PipeAccessRights.WriteAttributes | PipeAccessRights.ReadExtendedAttributes | PipeAccessRights.WriteExtendedAttributes | PipeAccessRights.ReadPermissions,
                 AccessControlType.Allow));
+            security.AddAccessRule(new PipeAccessRule(
+                new SecurityIdentifier(WellKnownSidType.LocalSystemSid, null), PipeAccessRights.FullControl, AccessControlType.Allow));
 
             // 64KB buffers on both sides keep the per-frame overhead low.
             return new NamedPipeServerStream(

@@ -96,7 +96,11 @@ namespace dradeTra.Core.PipeService
                 timeoutCts.CancelAfter(timeout ?? _defaultTimeout);
                 using (var reg = timeoutCts.Token.Register(() =>
                 {
-                    if (_pending.TryRemove(req.Id, out var p))
+                    if (!_pending.TryRemove(req.Id, out var p))
+                        return;
+                    if (ct.IsCancellationRequested)
+                        p.TrySetCanceled(ct);
+                    else
                         p.TrySetException(new TimeoutException($"RPC '{method}' timed out"));
                 }))
                 {
