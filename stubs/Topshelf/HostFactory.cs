@@ -3,7 +3,6 @@
 // manager, which this stand-in does not have. Only the members that WindowsServiceConfig calls exist.
 using System;
 using System.Linq;
-using System.Threading;
 using Mono.Unix;
 using Mono.Unix.Native;
 
@@ -65,28 +64,10 @@ namespace Topshelf
             return _stop(_onException) ? TopshelfExitCode.Ok : TopshelfExitCode.AbnormalExit;
         }
 
-        // The callbacks may be async lambdas: their exceptions are posted to this context and so
-        // reach the OnException handler too.
         private static bool Guard(Action<Exception> report, Action callback)
         {
-            var failed = false;
-            var previous = SynchronizationContext.Current;
-            SynchronizationContext.SetSynchronizationContext(new ReportingContext(e => { failed = true; report(e); }));
-            try { callback(); }
-            catch (Exception e) { failed = true; report(e); }
-            finally { SynchronizationContext.SetSynchronizationContext(previous); }
-            return !failed;
-        }
-
-        private sealed class ReportingContext : SynchronizationContext
-        {
-            private readonly Action<Exception> _report;
-            public ReportingContext(Action<Exception> report) { _report = report; }
-            public override void Post(SendOrPostCallback d, object state) => Send(d, state);
-            public override void Send(SendOrPostCallback d, object state)
-            {
-                try { d(state); } catch (Exception e) { _report(e); }
-            }
+            try { callback(); return true; }
+            catch (Exception e) { report(e); return false; }
         }
     }
 

@@ -17,15 +17,6 @@ namespace dradeTra.Tests
     [Collection("service")]
     public class AppPipeTests : IClassFixture<ServiceProcess>, IDisposable
     {
-        public AppPipeTests(ServiceProcess service)
-        {
-            // The OpenVPN programs shipped beside the app: here the stand-ins.
-            var dir = Path.GetDirectoryName(SettingApp.OpenVpn_Path);
-            Directory.CreateDirectory(dir);
-            File.Copy(Path.Combine(ServiceProcess.StubBin, "openvpn"), SettingApp.OpenVpn_Path, true);
-            File.Copy(Path.Combine(ServiceProcess.StubBin, "tapctl"), SettingApp.TapCtl_Path, true);
-        }
-
         public void Dispose()
         {
             SingletonApp.dradetraPipe.Dispose();

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using dradeTra.Core.PipeService;
+using dradetra.Util;
 using dradeTra.SharedKernel;
 using Xunit;
 
@@ -21,6 +22,14 @@ namespace dradeTra.Tests
         public static readonly string StubBin = Path.Combine(Root, "stubs", "bin");
         public readonly string NetshState = Path.Combine(Path.GetTempPath(), "netsh-" + Guid.NewGuid().ToString("N"));
         public readonly Process Process;
+
+        // The OpenVPN programs beside the service, which shares this folder with the app: here the stand-ins.
+        static ServiceProcess()
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(SettingApp.OpenVpn_Path));
+            File.Copy(Path.Combine(StubBin, "openvpn"), SettingApp.OpenVpn_Path, true);
+            File.Copy(Path.Combine(StubBin, "tapctl"), SettingApp.TapCtl_Path, true);
+        }
 
         public ServiceProcess()
         {

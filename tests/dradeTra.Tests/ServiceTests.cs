@@ -16,7 +16,9 @@ namespace dradeTra.Tests
         private readonly ServiceProcess _service;
         private readonly RpcClient _client = new RpcClient("dradeTraPipe");
         private readonly EventLog _events;
+        // A folder of the caller's own; the service keeps to its own folders whatever folder a path names.
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "dordaVel-" + Guid.NewGuid().ToString("N"));
+        private readonly string _ovpn = Path.Combine(Path.GetTempPath(), "dordaVel-" + Guid.NewGuid().ToString("N") + ".ovpn");
 
         public ServiceTests(ServiceProcess service)
         {
@@ -29,19 +31,19 @@ namespace dradeTra.Tests
         {
             _client.Dispose();
             Directory.Delete(_dir, true);
+            File.Delete(_ovpn);
         }
 
         private string Ovpn(string body)
         {
-            var path = Path.Combine(_dir, "temp.ovpn");
-            File.WriteAllText(path, body);
-            return path;
+            File.WriteAllText(_ovpn, body);
+            return _ovpn;
         }
 
         private Task Configure(string ovpn, string password, int maxRetries = 10) =>
             _client.CallAsync(PipeMethods.OpenVpnConfigure, new OpenVpnConfigurePayload
             {
-                OpenVpnPath = Path.Combine(ServiceProcess.StubBin, "openvpn"),
+                OpenVpnPath = Path.Combine(_dir, "openvpn.exe"),
                 OvpnPath = ovpn,
                 Username = "user@example.com",
                 Password = password,
@@ -77,7 +79,7 @@ namespace dradeTra.Tests
         {
             ServiceProcess.Run("ip", "link del dradeTra");
             var result = await _client.CallAsync<TapEnsureResult>(PipeMethods.TapEnsure,
-                new TapEnsurePayload { TapCtlPath = Path.Combine(ServiceProcess.StubBin, "tapctl") });
+                new TapEnsurePayload { TapCtlPath = Path.Combine(_dir, "tapctl.exe") });
             Assert.True(result.Exists);
             Assert.Contains(NetworkInterface.GetAllNetworkInterfaces(), n => n.Name == "dradeTra");
         }
@@ -138,11 +140,12 @@ namespace dradeTra.Tests
         }
 
         [Fact]
-        public async Task Write_ovpn_writes_the_file()
+        public async Task Write_ovpn_writes_the_file_in_the_temp_folder()
         {
-            var path = Path.Combine(_dir, "written.ovpn");
+            var path = Path.Combine(_dir, Path.GetFileName(_ovpn));
             await _client.CallAsync(PipeMethods.OpenVpnWriteOvpn, new OpenVpnWriteOvpnPayload { Path = path, Contents = "remote 127.0.0.7 443\n" });
-            Assert.Equal("remote 127.0.0.7 443\n", File.ReadAllText(path));
+            Assert.Equal("remote 127.0.0.7 443\n", File.ReadAllText(_ovpn));
+            Assert.False(File.Exists(path));
         }
 
         [Fact]

@@ -22,8 +22,8 @@ namespace dradetra.Core.dordaVel.Configuration
                 x.Service<dradeTra.Core.dordaVel.Core.dordaVelHost>(s =>
                     {
                         s.ConstructUsing(name => new dradeTra.Core.dordaVel.Core.dordaVelHost());
-                        s.WhenStarted(async tc => await tc.StartAsync());
-                        s.WhenStopped(async tc => await tc.StopAsync());
+                        s.WhenStarted(tc => tc.StartAsync().GetAwaiter().GetResult());
+                        s.WhenStopped(tc => tc.StopAsync().GetAwaiter().GetResult());
                         x.OnException((e) => { });
                     });
                     // The service restarts only after a crash, not after a normal stop. The first

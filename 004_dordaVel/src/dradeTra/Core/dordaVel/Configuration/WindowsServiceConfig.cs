@@ -19,8 +19,8 @@ namespace dradeTra.Core.dordaVel.Configuration
                 x.Service<dordaVelHost>(s =>
                 {
                     s.ConstructUsing(name => new dordaVelHost());
-                    s.WhenStarted(async tc => await tc.StartAsync());
-                    s.WhenStopped(async tc => await tc.StopAsync());
+                    s.WhenStarted(tc => tc.StartAsync().GetAwaiter().GetResult());
+                    s.WhenStopped(tc => tc.StopAsync().GetAwaiter().GetResult());
                 });
                 x.EnableServiceRecovery(r =>
                 {

@@ -18,6 +18,9 @@ namespace dradeTra.Core.dordaVel.Core
     internal sealed class dordaVelHost : IAsyncService, IDisposable
     {
         public const string AppName = "dradeTra";
+        // Programs run from the service's own folder (the OpenVPN ones from its OpenVPN folder) and
+        // the .ovpn lives in its temp folder: of a path that a client sends only the file name counts.
+        private static readonly string OpenVpnDirectory = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "OpenVPN");
 
         private readonly RpcServer _rpc;
         private readonly OpenVpnTunnel _openVpn = new OpenVpnTunnel();
@@ -80,14 +83,14 @@ namespace dradeTra.Core.dordaVel.Core
             _rpc.Register("app.startup.add", (req, ct) =>
             {
                 var payload = req.GetPayload<StartupAddPayload>();
-                AddToStartup(payload?.ExecutablePath);
-                return Task.FromResult(PipeMessage.Success(req.Id));
+                return Task.FromResult(AddToStartup(payload?.ExecutablePath)
+                    ? PipeMessage.Success(req.Id) : PipeMessage.Fail(req.Id, "startup registration failed"));
             });
 
             _rpc.Register("app.startup.remove", (req, ct) =>
             {
-                RemoveFromStartup();
-                return Task.FromResult(PipeMessage.Success(req.Id));
+                return Task.FromResult(RemoveFromStartup()
+                    ? PipeMessage.Success(req.Id) : PipeMessage.Fail(req.Id, "startup removal failed"));
             });
 
             _rpc.Register("app.killswitch.set", (req, ct) =>
@@ -111,7 +114,7 @@ namespace dradeTra.Core.dordaVel.Core
                 }
                 else
                 {
-                    TapDeviceApp.CreateTap(payload?.TapCtlPath, tapName);
+                    TapDeviceApp.CreateTap(Inside(OpenVpnDirectory, payload?.TapCtlPath), tapName);
                     exists = TapDeviceApp.GetIfExistTap(tapName);
                 }
                 return Task.FromResult(PipeMessage.Success(req.Id, new TapEnsureResult { Exists = exists }));
@@ -120,7 +123,7 @@ namespace dradeTra.Core.dordaVel.Core
             _rpc.Register("openvpn.configure", (req, ct) =>
             {
                 var payload = req.GetPayload<OpenVpnConfigurePayload>();
-                _openVpn.Configure(payload.OpenVpnPath, payload.OvpnPath, payload.Username, payload.Password,
+                _openVpn.Configure(Inside(OpenVpnDirectory, payload.OpenVpnPath), Inside(Path.GetTempPath(), payload.OvpnPath), payload.Username, payload.Password,
                                    payload.MaxRetries, payload.EnableSmartCard);
                 return Task.FromResult(PipeMessage.Success(req.Id));
             });
@@ -157,7 +160,7 @@ namespace dradeTra.Core.dordaVel.Core
             _rpc.Register("openvpn.write_ovpn", (req, ct) =>
             {
                 var payload = req.GetPayload<OpenVpnWriteOvpnPayload>();
-                File.WriteAllText(payload.Path, payload.Contents ?? string.Empty);
+                File.WriteAllText(Inside(Path.GetTempPath(), payload.Path), payload.Contents ?? string.Empty);
                 return Task.FromResult(PipeMessage.Success(req.Id));
             });
 
@@ -228,10 +231,13 @@ namespace dradeTra.Core.dordaVel.Core
             });
         }
 
-        private static void AddToStartup(string executablePath)
+        private static string Inside(string folder, string path) => Path.Combine(folder, Path.GetFileName(path));
+
+        private static bool AddToStartup(string executablePath)
         {
             if (string.IsNullOrEmpty(executablePath))
-                return;
+                return false;
+            executablePath = Inside(AppDomain.CurrentDomain.BaseDirectory, executablePath);
             try
             {
                 using (var rk = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true))
@@ -245,11 +251,12 @@ namespace dradeTra.Core.dordaVel.Core
                     td.Actions.Add(new ExecAction(executablePath, null, null));
                     ts.RootFolder.RegisterTaskDefinition(AppName, td);
                 }
+                return true;
             }
-            catch { }
+            catch { return false; }
         }
 
-        private static void RemoveFromStartup()
+        private static bool RemoveFromStartup()
         {
             try
             {
@@ -257,8 +264,9 @@ namespace dradeTra.Core.dordaVel.Core
                     ts.RootFolder.DeleteTask(AppName, false);
                 using (var rk = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true))
                     rk?.DeleteValue(AppName, false);
+                return true;
             }
-            catch { }
+            catch { return false; }
         }
 
         public void Dispose()
