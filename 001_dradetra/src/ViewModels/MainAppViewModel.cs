@@ -123,7 +123,8 @@ namespace dradetra.ViewModels
 									UseShellExecute = true
 								};
 
-								System.Diagnostics.Process.Start(ps);
+								if (!string.IsNullOrEmpty(ps.FileName))
+									System.Diagnostics.Process.Start(ps);
 							}
 							else
 								ContentDialog = (UserControl)Activator.CreateInstance(type);
@@ -223,7 +224,7 @@ namespace dradetra.ViewModels
 		private readonly NotificationApp notification;
 		/// <summary>
 		/// HasAllowVPN and IsBlockVPN gate connecting together. Disconnect, end-of-cycle,
-		/// corruption and service-closed events reset them.
+		/// corruption and service-closed events, and a connect that fails, reset them.
 		/// </summary>
 		private bool HasAllowVPN = true;
 		private SettingsDto settings;
@@ -232,6 +233,7 @@ namespace dradetra.ViewModels
 		/// </summary>
 		private bool IsBlockVPN, SwitchStoredMode;
 		private System.Timers.Timer SessionTimer;
+		private readonly Action GlobalActionHandler;
 		#endregion
 
 		#region ctor
@@ -317,8 +319,8 @@ namespace dradetra.ViewModels
 				}
 			});
 
-			// This is a static event; the handler keeps this instance reachable.
-			SettingsPageViewModel.OnGlobalAction += () =>
+			// This is a static event: the handler keeps this instance reachable until Dispose removes it.
+			SettingsPageViewModel.OnGlobalAction += GlobalActionHandler = () =>
 			{
 				// Change left drawer Icons for Theme
 				IconLeftDrawerTheme();
@@ -514,6 +516,8 @@ namespace dradetra.ViewModels
 					SingletonApp.dradetraPipe.OpenVpn_Configuration(SettingApp.OpenVpn_Path, SettingApp.Temp_ovpn(), out bool isErrorConfig);
 					if (isErrorConfig)
 					{
+						IsBlockVPN = false;
+						HasAllowVPN = true;
 						Unconnected_UIStatus();
 						StopedServiceNotify();
 						return;
@@ -522,6 +526,8 @@ namespace dradetra.ViewModels
 					bool isStarted = await SingletonApp.dradetraPipe.OpenVpn_Start();
 					if (!isStarted)
 					{
+						IsBlockVPN = false;
+						HasAllowVPN = true;
 						Unconnected_UIStatus();
 						StopedServiceNotify();
 						return;
@@ -530,6 +536,8 @@ namespace dradetra.ViewModels
 					bool isConnected = await SingletonApp.dradetraPipe.OpenVpn_Connect();
 					if (!isConnected)
 					{
+						IsBlockVPN = false;
+						HasAllowVPN = true;
 						Unconnected_UIStatus();
 						StopedServiceNotify();
 						return;
@@ -1192,6 +1200,7 @@ namespace dradetra.ViewModels
 					notification?.Dispose();
 					dradetraAPI?.Dispose();
 					SessionTimer?.Dispose();
+					SettingsPageViewModel.OnGlobalAction -= GlobalActionHandler;
 				}
 
 				if (Properties.Settings.Default.need_reset_killswitch)
