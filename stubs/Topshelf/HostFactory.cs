@@ -34,7 +34,7 @@ namespace Topshelf
     public sealed class HostConfigurator
     {
         private Action<Exception> _onException = e => Console.Error.WriteLine(e);
-        private Func<Action<Exception>, bool> _start, _stop;
+        private Func<bool> _start, _stop;
         internal string ServiceName { get; private set; }
 
         public void Service<T>(Action<ServiceConfigurator<T>> configure) where T : class
@@ -42,8 +42,8 @@ namespace Topshelf
             var service = new ServiceConfigurator<T>();
             configure(service);
             T instance = null;
-            _start = report => Guard(report, () => service.Started(instance = service.Construct(ServiceName)));
-            _stop = report => Guard(report, () => service.Stopped(instance));
+            _start = () => Guard(() => service.Started(instance = service.Construct(ServiceName)));
+            _stop = () => Guard(() => service.Stopped(instance));
         }
 
         public void OnException(Action<Exception> handler) => _onException = handler;
@@ -57,17 +57,17 @@ namespace Topshelf
         internal TopshelfExitCode RunInConsole()
         {
             Console.WriteLine($"{ServiceName} running in the console; Ctrl+C or SIGTERM stops it.");
-            if (!_start(_onException)) return TopshelfExitCode.AbnormalExit;
+            if (!_start()) return TopshelfExitCode.AbnormalExit;
             using (var stop = new UnixSignal(Signum.SIGTERM))
             using (var interrupt = new UnixSignal(Signum.SIGINT))
                 UnixSignal.WaitAny(new[] { stop, interrupt });
-            return _stop(_onException) ? TopshelfExitCode.Ok : TopshelfExitCode.AbnormalExit;
+            return _stop() ? TopshelfExitCode.Ok : TopshelfExitCode.AbnormalExit;
         }
 
-        private static bool Guard(Action<Exception> report, Action callback)
+        private bool Guard(Action callback)
         {
             try { callback(); return true; }
-            catch (Exception e) { report(e); return false; }
+            catch (Exception e) { _onException(e); return false; }
         }
     }
 
