@@ -155,14 +155,14 @@ namespace dradeTra.Core.PipeService
                     if (msg == null)
                         continue;
 
-                    if (msg.Kind == "res")
+                    if (msg.Kind == PipeMessage.KindResponse)
                     {
                         if (!string.IsNullOrEmpty(msg.Id) && _pending.TryRemove(msg.Id, out var tcs))
                             tcs.TrySetResult(msg);
                         continue;
                     }
 
-                    if (msg.Kind == "evt")
+                    if (msg.Kind == PipeMessage.KindEvent)
                     {
                         try { OnEvent?.Invoke(msg.Method, msg); } catch { }
                     }

@@ -86,7 +86,7 @@ namespace dradeTra.Core.PipeService
                         continue;
                     }
 
-                    if (msg == null || msg.Kind != "req")
+                    if (msg == null || msg.Kind != PipeMessage.KindRequest)
                     {
                         Diag.Log("RpcServer.Dispatch", $"ignoring non-request: kind='{msg?.Kind}'");
                         continue;

@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Microsoft.Win32;
 using Microsoft.Win32.TaskScheduler;
 using Task = System.Threading.Tasks.Task;
+using dradeTra.Core.dordaVel.Configuration;
 using dradeTra.Core.OpenVPN;
 using dradeTra.Core.OpenVPN.Setup;
 using dradeTra.Core.PipeService;
@@ -29,7 +30,7 @@ namespace dradeTra.Core.dordaVel.Core
 
         public dordaVelHost()
         {
-            _rpc = new RpcServer("dradeTraPipe");
+            _rpc = new RpcServer(WindowsServiceConfig.NamedPipeName);
             RegisterHandlers();
             WireTunnelEvents();
         }
@@ -68,10 +69,10 @@ namespace dradeTra.Core.dordaVel.Core
 
         private void RegisterHandlers()
         {
-            _rpc.Register("app.ping", (req, ct) =>
+            _rpc.Register(PipeMethods.Ping, (req, ct) =>
                 Task.FromResult(PipeMessage.Success(req.Id, new BoolPayload { Value = true })));
 
-            _rpc.Register("app.startup.is_registered", (req, ct) =>
+            _rpc.Register(PipeMethods.StartupIsRegistered, (req, ct) =>
             {
                 using (var key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run"))
                 {
@@ -80,20 +81,20 @@ namespace dradeTra.Core.dordaVel.Core
                 }
             });
 
-            _rpc.Register("app.startup.add", (req, ct) =>
+            _rpc.Register(PipeMethods.StartupAdd, (req, ct) =>
             {
                 var payload = req.GetPayload<StartupAddPayload>();
                 return Task.FromResult(AddToStartup(payload?.ExecutablePath)
                     ? PipeMessage.Success(req.Id) : PipeMessage.Fail(req.Id, "startup registration failed"));
             });
 
-            _rpc.Register("app.startup.remove", (req, ct) =>
+            _rpc.Register(PipeMethods.StartupRemove, (req, ct) =>
             {
                 return Task.FromResult(RemoveFromStartup()
                     ? PipeMessage.Success(req.Id) : PipeMessage.Fail(req.Id, "startup removal failed"));
             });
 
-            _rpc.Register("app.killswitch.set", (req, ct) =>
+            _rpc.Register(PipeMethods.KillSwitchSet, (req, ct) =>
             {
                 var payload = req.GetPayload<KillSwitchPayload>();
                 if (payload != null && payload.Enabled)
@@ -103,7 +104,7 @@ namespace dradeTra.Core.dordaVel.Core
                 return Task.FromResult(PipeMessage.Success(req.Id));
             });
 
-            _rpc.Register("app.tap.ensure", (req, ct) =>
+            _rpc.Register(PipeMethods.TapEnsure, (req, ct) =>
             {
                 var payload = req.GetPayload<TapEnsurePayload>();
                 string tapName = AppName;
@@ -120,7 +121,7 @@ namespace dradeTra.Core.dordaVel.Core
                 return Task.FromResult(PipeMessage.Success(req.Id, new TapEnsureResult { Exists = exists }));
             });
 
-            _rpc.Register("openvpn.configure", (req, ct) =>
+            _rpc.Register(PipeMethods.OpenVpnConfigure, (req, ct) =>
             {
                 var payload = req.GetPayload<OpenVpnConfigurePayload>();
                 _openVpn.Configure(Inside(OpenVpnDirectory, payload.OpenVpnPath), Inside(Path.GetTempPath(), payload.OvpnPath), payload.Username, payload.Password,
@@ -128,73 +129,73 @@ namespace dradeTra.Core.dordaVel.Core
                 return Task.FromResult(PipeMessage.Success(req.Id));
             });
 
-            _rpc.Register("openvpn.connect", async (req, ct) =>
+            _rpc.Register(PipeMethods.OpenVpnConnect, async (req, ct) =>
             {
                 FirewallManager.Allow_Inbound_Outbound();
                 await _openVpn.ConnectAsync(ct).ConfigureAwait(false);
                 return PipeMessage.Success(req.Id);
             });
 
-            _rpc.Register("openvpn.disconnect", async (req, ct) =>
+            _rpc.Register(PipeMethods.OpenVpnDisconnect, async (req, ct) =>
             {
                 await _openVpn.DisconnectAsync(ct).ConfigureAwait(false);
                 return PipeMessage.Success(req.Id);
             });
 
-            _rpc.Register("openvpn.reconnect", async (req, ct) =>
+            _rpc.Register(PipeMethods.OpenVpnReconnect, async (req, ct) =>
             {
                 FirewallManager.Allow_Inbound_Outbound();
                 await _openVpn.ReconnectAsync(ct).ConfigureAwait(false);
                 return PipeMessage.Success(req.Id);
             });
 
-            _rpc.Register("openvpn.state", (req, ct) =>
+            _rpc.Register(PipeMethods.OpenVpnGetState, (req, ct) =>
                 Task.FromResult(PipeMessage.Success(req.Id, new StatePayload { State = _openVpn.State })));
 
-            _rpc.Register("openvpn.clear_fault", (req, ct) =>
+            _rpc.Register(PipeMethods.OpenVpnClearFault, (req, ct) =>
             {
                 _openVpn.ClearFault();
                 return Task.FromResult(PipeMessage.Success(req.Id));
             });
 
-            _rpc.Register("openvpn.write_ovpn", (req, ct) =>
+            _rpc.Register(PipeMethods.OpenVpnWriteOvpn, (req, ct) =>
             {
                 var payload = req.GetPayload<OpenVpnWriteOvpnPayload>();
                 File.WriteAllText(Inside(Path.GetTempPath(), payload.Path), payload.Contents ?? string.Empty);
                 return Task.FromResult(PipeMessage.Success(req.Id));
             });
 
-            _rpc.Register("wireguard.configure", (req, ct) =>
+            _rpc.Register(PipeMethods.WireGuardConfigure, (req, ct) =>
             {
                 var payload = req.GetPayload<WireGuardConfigurePayload>();
                 _wireGuard.Configure(payload.Configuration, payload.MaxRetries);
                 return Task.FromResult(PipeMessage.Success(req.Id));
             });
 
-            _rpc.Register("wireguard.connect", async (req, ct) =>
+            _rpc.Register(PipeMethods.WireGuardConnect, async (req, ct) =>
             {
                 FirewallManager.Allow_Inbound_Outbound();
                 await _wireGuard.ConnectAsync(ct).ConfigureAwait(false);
                 return PipeMessage.Success(req.Id);
             });
 
-            _rpc.Register("wireguard.disconnect", async (req, ct) =>
+            _rpc.Register(PipeMethods.WireGuardDisconnect, async (req, ct) =>
             {
                 await _wireGuard.DisconnectAsync(ct).ConfigureAwait(false);
                 return PipeMessage.Success(req.Id);
             });
 
-            _rpc.Register("wireguard.reconnect", async (req, ct) =>
+            _rpc.Register(PipeMethods.WireGuardReconnect, async (req, ct) =>
             {
                 FirewallManager.Allow_Inbound_Outbound();
                 await _wireGuard.ReconnectAsync(ct).ConfigureAwait(false);
                 return PipeMessage.Success(req.Id);
             });
 
-            _rpc.Register("wireguard.state", (req, ct) =>
+            _rpc.Register(PipeMethods.WireGuardGetState, (req, ct) =>
                 Task.FromResult(PipeMessage.Success(req.Id, new StatePayload { State = _wireGuard.State })));
 
-            _rpc.Register("wireguard.clear_fault", (req, ct) =>
+            _rpc.Register(PipeMethods.WireGuardClearFault, (req, ct) =>
             {
                 _wireGuard.ClearFault();
                 return Task.FromResult(PipeMessage.Success(req.Id));
@@ -209,13 +210,13 @@ namespace dradeTra.Core.dordaVel.Core
 
         private void HookEvents(VpnTunnelBase tunnel)
         {
-            tunnel.Connecting += a => Push("vpn.connecting", a);
-            tunnel.Connected += a => Push("vpn.connected", a);
-            tunnel.Reconnecting += a => Push("vpn.reconnecting", a);
-            tunnel.Disconnected += a => Push("vpn.disconnected", a);
-            tunnel.EndOfRetries += a => Push("vpn.end_of_retries", a);
-            tunnel.Faulted += a => Push("vpn.faulted", a);
-            tunnel.Notice += a => Push("vpn.notice", a);
+            tunnel.Connecting += a => Push(PipeMethods.Events.Connecting, a);
+            tunnel.Connected += a => Push(PipeMethods.Events.Connected, a);
+            tunnel.Reconnecting += a => Push(PipeMethods.Events.Reconnecting, a);
+            tunnel.Disconnected += a => Push(PipeMethods.Events.Disconnected, a);
+            tunnel.EndOfRetries += a => Push(PipeMethods.Events.EndOfRetries, a);
+            tunnel.Faulted += a => Push(PipeMethods.Events.Faulted, a);
+            tunnel.Notice += a => Push(PipeMethods.Events.Notice, a);
         }
 
         private void Push(string method, VpnTunnelEventArgs a)
