@@ -13,9 +13,9 @@ namespace dradeTra.Core.PipeService
         private const bool disabled = true;
 
         private static readonly object _gate = new object();
-        private static readonly string _path = System.IO.Path.Combine(
-            System.IO.Path.GetDirectoryName(
-                System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName),
+        private static readonly string _path = Path.Combine(
+            Path.GetDirectoryName(
+                Process.GetCurrentProcess().MainModule.FileName),
             "dradetra_pipe_server.log");
 
         public static void Log(string where, Exception ex)

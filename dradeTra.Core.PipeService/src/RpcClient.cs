@@ -73,7 +73,7 @@ namespace dradeTra.Core.PipeService
             {
                 var ok = await ConnectAsync(connectTimeoutMs: 1500, ct).ConfigureAwait(false);
                 if (!ok)
-                    throw new InvalidOperationException($"dradeTra service is not reachable");
+                    throw new InvalidOperationException("dradeTra service is not reachable");
             }
 
             var req = PipeMessage.Request(method, payload);

@@ -1,5 +1,6 @@
 using System;
 using System.Threading;
+using System.Threading.Tasks;
 
 namespace dradeTra.SharedKernel
 {
@@ -28,9 +29,9 @@ namespace dradeTra.SharedKernel
         public event Action<VpnTunnelEventArgs> Notice;
 
         // ------------ tunnel methods ------------
-        public abstract System.Threading.Tasks.Task ConnectAsync(System.Threading.CancellationToken ct = default);
-        public abstract System.Threading.Tasks.Task DisconnectAsync(System.Threading.CancellationToken ct = default);
-        public virtual async System.Threading.Tasks.Task ReconnectAsync(System.Threading.CancellationToken ct = default)
+        public abstract Task ConnectAsync(CancellationToken ct = default);
+        public abstract Task DisconnectAsync(CancellationToken ct = default);
+        public virtual async Task ReconnectAsync(CancellationToken ct = default)
         {
             // If disconnecting throws, ConnectAsync is never reached.
             await DisconnectAsync(ct).ConfigureAwait(false);

@@ -15,8 +15,7 @@ namespace dradetra.Core.dordaVel.Configuration
         {
             // HostFactory.Run returns a Topshelf exit-code enum. Converting it to Int32 makes the
             // process exit code report the host's outcome.
-            Environment.ExitCode = (int)Convert.ChangeType(
-                HostFactory.Run(
+            Environment.ExitCode = (int)HostFactory.Run(
             x => {
 
                 x.Service<dradeTra.Core.dordaVel.Core.dordaVelHost>(s =>
@@ -44,7 +43,7 @@ namespace dradetra.Core.dordaVel.Configuration
                     // Changing this name makes the installer register a separate service instead
                     // of updating the existing one.
                     x.SetServiceName(ServiceName);
-                }), TypeCode.Int32);
+                });
         }
 
         private static string ToFullException(this Exception exception)

@@ -38,7 +38,7 @@ namespace dradeTra.Core.dordaVel.Configuration
                 x.SetServiceName(ServiceName);
             });
 
-            Environment.ExitCode = (int)Convert.ChangeType(exitCode, exitCode.GetTypeCode());
+            Environment.ExitCode = (int)exitCode;
         }
     }
 }
