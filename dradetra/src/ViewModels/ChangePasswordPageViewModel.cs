@@ -44,11 +44,11 @@ namespace dradetra.ViewModels
                         _Notify.IsProgress = true;
                         OnPropertyChanged(nameof(Notify));
 
-                        var creatingEmailMessageResult = await dradetraAPI.ChangePasswordAsync(page.OldPassword.Password, page.NewPassword.Password, page.ConfirmPassword.Password);
+                        var changePasswordResult = await dradetraAPI.ChangePasswordAsync(page.OldPassword.Password, page.NewPassword.Password, page.ConfirmPassword.Password);
 
                         // The new password is stored locally only after the service reports both
                         // success and a valid session.
-                        if (creatingEmailMessageResult.IsFine && creatingEmailMessageResult.IsAuth)
+                        if (changePasswordResult.IsFine && changePasswordResult.IsAuth)
                         {
                             SecureSettingApp.SavePassword(page.NewPassword.Password);
 
@@ -74,7 +74,7 @@ namespace dradetra.ViewModels
                         // Any result that is not both fine and authorized ends with "Password
                         // incorrect". When the session is no longer authorized, the login window
                         // first takes over at the main window's position.
-                        if (!creatingEmailMessageResult.IsAuth)
+                        if (!changePasswordResult.IsAuth)
                         {
                             Application.Current.Dispatcher.Invoke(() => {
                                 var loginWindow = new LoginWindow();

@@ -273,9 +273,9 @@ namespace dradetra.ViewModels
 			if (isError)
 				StopedServiceNotify();
 
-			// LunchApp runs off the UI thread, so every window or dialog it creates goes through
+			// LaunchApp runs off the UI thread, so every window or dialog it creates goes through
 			// the dispatcher.
-			_ = Task.Factory.StartNew(LunchApp);
+			_ = Task.Factory.StartNew(LaunchApp);
 
 
 			// Theme
@@ -340,7 +340,7 @@ namespace dradetra.ViewModels
 		#endregion
 
 		#region Methode
-		private async Task LunchApp()
+		private async Task LaunchApp()
 		{
 			var result = await dradetraAPI.ApplicationDataAsync();
 
@@ -473,7 +473,7 @@ namespace dradetra.ViewModels
 			{
 				_Notify.IsOpen = false;
 				OnPropertyChanged(nameof(Notify));
-				await Task.Factory.StartNew(LunchApp);
+				await Task.Factory.StartNew(LaunchApp);
 			});
 
 			OnPropertyChanged(nameof(SnackbarAction));
@@ -633,19 +633,19 @@ namespace dradetra.ViewModels
 		private void InitLeftDrawer()
 		{
 			// The dark theme selects icon resource keys prefixed with "dark_".
-			string IsDark = IsDarkTheme ? "dark_" : "";
+			string darkPrefix = IsDarkTheme ? "dark_" : "";
 
 			_LeftDrawerItems = new Collection<DrawerItem>
 			{
-				  new DrawerItem { Label= LanguageApp.Current("Profile"), Icon = ResourcesApp.xKey<DrawingImage>(IsDark+"profile_DrawingImage"), IsPage = true, ControlType=typeof(ChangePasswordPage) },
-				  new DrawerItem { Label= LanguageApp.Current("Terms of Service"), Icon = ResourcesApp.xKey<DrawingImage>(IsDark+"term_of_service_DrawingImage"), ControlType=typeof(BrowserDialog) },
-				  new DrawerItem { Label= LanguageApp.Current("Privacy Policy"), Icon = ResourcesApp.xKey<DrawingImage>(IsDark+"privacy_policy_DrawingImage"), ControlType=typeof(BrowserDialog) },
-				  new DrawerItem { Label= LanguageApp.Current("Folllow Us"), Icon = ResourcesApp.xKey<DrawingImage>(IsDark+"follow_us_DrawingImage"), IsPage = true, ControlType=typeof(FollowUsPage) },
-				  new DrawerItem { Label= LanguageApp.Current("Feedback"), Icon = ResourcesApp.xKey<DrawingImage>(IsDark+"feedback_DrawingImage"), ControlType=typeof(FeedbackDialog) },
-				  new DrawerItem { Label= LanguageApp.Current("Premium"), Icon = ResourcesApp.xKey<DrawingImage>(IsDark+"premium_DrawingImage"), IsPage = true, ControlType=typeof(PremiumPage) },
-				  new DrawerItem { Label= LanguageApp.Current("Settings"), Icon = ResourcesApp.xKey<DrawingImage>(IsDark+"settings_DrawingImage"), IsPage = true, ControlType=typeof(SettingsPage) },
-				  new DrawerItem { Label= LanguageApp.Current("Support"), Icon = ResourcesApp.xKey<DrawingImage>(IsDark+"headphones_DrawingImage"), ControlType=typeof(WebBrowser) },
-				  new DrawerItem { Label= LanguageApp.Current("Logout"), Icon = ResourcesApp.xKey<DrawingImage>(IsDark+"logout_DrawingImage"), IsPage = true, ControlType=typeof(LoginWindow)}
+				  new DrawerItem { Label= LanguageApp.Current("Profile"), Icon = ResourcesApp.xKey<DrawingImage>(darkPrefix+"profile_DrawingImage"), IsPage = true, ControlType=typeof(ChangePasswordPage) },
+				  new DrawerItem { Label= LanguageApp.Current("Terms of Service"), Icon = ResourcesApp.xKey<DrawingImage>(darkPrefix+"term_of_service_DrawingImage"), ControlType=typeof(BrowserDialog) },
+				  new DrawerItem { Label= LanguageApp.Current("Privacy Policy"), Icon = ResourcesApp.xKey<DrawingImage>(darkPrefix+"privacy_policy_DrawingImage"), ControlType=typeof(BrowserDialog) },
+				  new DrawerItem { Label= LanguageApp.Current("Folllow Us"), Icon = ResourcesApp.xKey<DrawingImage>(darkPrefix+"follow_us_DrawingImage"), IsPage = true, ControlType=typeof(FollowUsPage) },
+				  new DrawerItem { Label= LanguageApp.Current("Feedback"), Icon = ResourcesApp.xKey<DrawingImage>(darkPrefix+"feedback_DrawingImage"), ControlType=typeof(FeedbackDialog) },
+				  new DrawerItem { Label= LanguageApp.Current("Premium"), Icon = ResourcesApp.xKey<DrawingImage>(darkPrefix+"premium_DrawingImage"), IsPage = true, ControlType=typeof(PremiumPage) },
+				  new DrawerItem { Label= LanguageApp.Current("Settings"), Icon = ResourcesApp.xKey<DrawingImage>(darkPrefix+"settings_DrawingImage"), IsPage = true, ControlType=typeof(SettingsPage) },
+				  new DrawerItem { Label= LanguageApp.Current("Support"), Icon = ResourcesApp.xKey<DrawingImage>(darkPrefix+"headphones_DrawingImage"), ControlType=typeof(WebBrowser) },
+				  new DrawerItem { Label= LanguageApp.Current("Logout"), Icon = ResourcesApp.xKey<DrawingImage>(darkPrefix+"logout_DrawingImage"), IsPage = true, ControlType=typeof(LoginWindow)}
 			};
 		}
 		private void IconLeftDrawerTheme()
