@@ -84,7 +84,7 @@ namespace dradeTra.Core.PipeService
                 }
 
                 var transport = new PipeTransport(server, ownsStream: true);
-                // fire-and-forget the handler need not be awaited therefore fine as it keeps the rpc loop running
+                // The handler is not awaited, so the loop goes straight on to accept the next client.
                 _ = HandleConnectionAsync(transport, ct);
                 server = null;
             }

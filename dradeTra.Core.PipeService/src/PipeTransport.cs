@@ -71,7 +71,7 @@ namespace dradeTra.Core.PipeService
             }
         }
 
-        // Reads exactly `count` bytes. Returns false if the stream closes  partway.
+        // Reads exactly `count` bytes. Returns false if the stream closes partway.
         private async Task<bool> ReadExactAsync(byte[] buffer, int offset, int count, CancellationToken ct)
         {
             int read = 0;
